@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -23,7 +24,7 @@ namespace NamedPipeExample.Tests
             writer.WriteLine((object)new StringBuilder("certification successful. sendheartbeat"));
             writer.WriteLine((object)42);
 
-            string[] lines = output.ToString().Split(output.NewLine, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = output.ToString().Split(output.NewLine, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(2, lines.Length);
             Assert.Matches("^" + Stamp + "node up$", lines[0]);
             Assert.Matches("^" + Stamp + "42$", lines[1]);
@@ -43,7 +44,7 @@ namespace NamedPipeExample.Tests
             threads.ForEach(t => t.Start());
             threads.ForEach(t => t.Join());
 
-            string[] lines = output.ToString().Split(output.NewLine, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = output.ToString().Split(output.NewLine, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal(8000, lines.Length);
             Assert.All(lines, line => Assert.Matches("^" + Stamp + @"thread \d line \d+$", line));
         }
@@ -55,8 +56,8 @@ namespace NamedPipeExample.Tests
             foreach (string line in new[] { "a", "b", "c", "d", "e" })
                 buffer.AddLine(line);
 
-            Assert.Equal("c\nd\ne\n".Replace("\n", System.Environment.NewLine), buffer.GetCombined());
-            Assert.Throws<System.ArgumentException>(() => new RollingLogBuffer(0));
+            Assert.Equal("c\nd\ne\n".Replace("\n", Environment.NewLine), buffer.GetCombined());
+            Assert.Throws<ArgumentException>(() => new RollingLogBuffer(0));
         }
     }
 }
