@@ -1,12 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
-using BaseNative;
 
 namespace BaseNative
 {
-    using System;
-    using System.Runtime.InteropServices;
-
     internal static class Base
     {
         private const string LibName = "base";
