@@ -1,17 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Pipes;
-using System.Net.Http;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using TelbeMex;
-using System.Management;
-using System.Security.Cryptography;
 using System.Text;
-using System.Diagnostics.Eventing.Reader;
-using NamedPipeExample;
-using IOPath = System.IO.Path;
 
 namespace telbemex
 {
