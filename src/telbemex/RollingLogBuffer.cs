@@ -32,7 +32,7 @@ namespace telbemex
         {
             lock (_lock)
             {
-                var sb = new System.Text.StringBuilder();
+                var sb = new StringBuilder();
                 foreach (var line in _lines)
                     sb.AppendLine(line);
                 return sb.ToString();
