@@ -96,8 +96,7 @@ namespace NamedPipeExample
 
         public override void WriteLine(object value)
         {
-            string str = value?.ToString();
-            if (IsSuppressedLine(str))
+            if (IsSuppressedLine(value?.ToString()))
                 return;
             _inner.Write(Timestamp());
             _inner.Write(' ');
